@@ -1,5 +1,6 @@
 namespace RegistryPlus.Edits
 {
+    using EDITS50Wrapper;
     using RegistryPlus.NAACCRLayout;
     using System;
     using System.Collections.Generic;
