@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 using Xunit;
 
@@ -10,8 +11,9 @@ using Xunit;
 namespace Northcon.Tests
 {
     /// <summary>
-    /// Answers the message boxes and windows that the program opens while a test drives it: a
-    /// timer started before the call ticks inside their message loops.
+    /// Drives the windows that the program opens while a test runs it: a timer started before the
+    /// call ticks inside their message loops. Message boxes are answered; each step runs on the
+    /// topmost other window once it is shown, and when the steps are done the windows are closed.
     /// </summary>
     public class Dialogs
     {
@@ -21,13 +23,19 @@ namespace Northcon.Tests
         /// <summary>The button pressed in each message box: "OK", "Yes" or "No".</summary>
         public string Button = "OK";
 
-        /// <summary>Called for every other open form at each tick.</summary>
-        public Action<Form> OnForm;
+        private readonly Queue<Action<Form>> m_steps = new Queue<Action<Form>>();
+        private readonly HashSet<Form> m_busy = new HashSet<Form>();
+        private Exception m_error;
 
-        public static Dialogs Run(Action action, string button = "OK", Action<Form> onForm = null)
+        /// <summary>The run in progress, for its steps.</summary>
+        public static Dialogs Current;
+
+        public static Dialogs Run(Action action, params Action<Form>[] steps)
         {
-            Dialogs dialogs = new Dialogs { Button = button, OnForm = onForm };
-            Timer timer = new Timer { Interval = 100 };
+            Dialogs dialogs = Current = new Dialogs();
+            foreach (Action<Form> step in steps)
+                dialogs.m_steps.Enqueue(step);
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += (s, e) => dialogs.Tick();
             timer.Start();
             try
@@ -39,25 +47,51 @@ namespace Northcon.Tests
                 timer.Stop();
                 timer.Dispose();
             }
+            if (dialogs.m_error != null)
+                ExceptionDispatchInfo.Capture(dialogs.m_error).Throw();
             return dialogs;
         }
 
         private void Tick()
         {
-            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+            List<Form> forms = Application.OpenForms.Cast<Form>().ToList();
+            Form box = forms.FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+            if (box != null)
             {
-                if (form.GetType().Name == "MessageBoxForm")
-                {
-                    Type type = form.GetType();
-                    Messages.Add((string)type.GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
-                    Button[] buttons = (Button[])type.GetField("buttons", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-                    buttons.First(b => b != null && b.Text.Replace("&", "") == Button).PerformClick();
-                }
-                else
-                {
-                    OnForm?.Invoke(form);
-                }
+                Type type = box.GetType();
+                Messages.Add((string)type.GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
+                Button[] buttons = ((Button[])type.GetField("buttons", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box)).Where(b => b != null).ToArray();
+                (buttons.FirstOrDefault(b => b.Text.Replace("&", "") == Button) ?? buttons[0]).PerformClick();
+                return;
             }
+            Form top = forms.LastOrDefault();
+            if (top == null || m_busy.Contains(top))
+                return;
+            m_busy.Add(top);
+            try
+            {
+                if (m_steps.Count > 0)
+                    m_steps.Dequeue()(top);
+                else
+                    top.Close();
+            }
+            catch (Exception ex)
+            {
+                m_error = m_error ?? ex;
+                m_steps.Clear();
+                Button = "No";
+                top.Close();
+            }
+            finally
+            {
+                m_busy.Remove(top);
+            }
+        }
+
+        /// <summary>All the controls of a form, at any depth.</summary>
+        public static IEnumerable<Control> All(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
         }
 
         /// <summary>Finds a control of a form by name, at any depth.</summary>

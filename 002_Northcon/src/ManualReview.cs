@@ -63,6 +63,7 @@ namespace Northcon
             var fontMediumBold = new Font(FontFamily.GenericSansSerif, 16, FontStyle.Regular);
             var fontSmall = new Font(FontFamily.GenericSansSerif, 12, FontStyle.Bold);
             String SectionNumberTest = "";
+            this.Controls.Add(PnlMain);
 
 
             var lblHeader = new Label();
@@ -135,10 +136,12 @@ namespace Northcon
                     grdSection.DataSource = dt;
 
 
-                    grdSection.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
                     grdSection.BackgroundColor = Color.White;
 
                         PnlMain.Controls.Add(grdSection);
+                        // Set once the grid is bound and shown: Mono fails to bind again a grid
+                        // that already sizes its columns to all cells.
+                        grdSection.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
                         // No height is set on the grid, so this adds its default height whatever
                         // the row count. The grid scrolls its own rows.
                         iLocation = iLocation + grdSection.Height;
@@ -167,7 +170,6 @@ namespace Northcon
                 
             }
 
-            this.Controls.Add(PnlMain);
         }
 
         /// <summary>
