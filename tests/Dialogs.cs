@@ -68,6 +68,13 @@ namespace Northcon.Tests
             if (top == null || m_busy.Contains(top))
                 return;
             m_busy.Add(top);
+            // The step runs from the window's message loop, not inside this tick: Mono fires no
+            // timer again while its tick runs, so a message box that a step opens is answered.
+            top.BeginInvoke(new Action(() => Step(top)));
+        }
+
+        private void Step(Form top)
+        {
             try
             {
                 if (m_steps.Count > 0)

@@ -59,6 +59,7 @@ namespace Northcon.Tests
             typeof(Control).GetMethod("OnLeave", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(nameBox, new object[] { EventArgs.Empty });
             Dialogs.Find<TextBox>(form, "txtFieldLength").Text = length;
             Dialogs.Find<TextBox>(form, "txtColumnStart").Text = column;
+            Dialogs.Find<ComboBox>(form, "cmbParentElement").SelectedIndex = 0;
         }
 
         static XElement UserItem(string file, string number)
@@ -85,7 +86,7 @@ namespace Northcon.Tests
             Assert.Empty(StartEditor().Messages);
         }
 
-        [Fact(Skip = "Hangs in the test host after the first editor start; to be fixed")]
+        [Fact]
         public void AddsAnItemAndSavesBothDictionaries()
         {
             int rowsAfterSave = 0;
@@ -110,7 +111,7 @@ namespace Northcon.Tests
             Assert.Null(item21.Attribute("startColumn"));
         }
 
-        [Fact(Skip = "Hangs in the test host after the first editor start; to be fixed")]
+        [Fact]
         public void UpdateGridValidatesTheItem()
         {
             List<string> messages = new List<string>();
@@ -128,13 +129,14 @@ namespace Northcon.Tests
             StartEditor(f =>
             {
                 Click(f, "btnAdd");
+                Dialogs.Find<ComboBox>(f, "cmbParentElement").SelectedIndex = 0;
                 check(f, "", "Local", "1", "1700");
                 check(f, "abc", "Local", "1", "1700");
                 check(f, "9400", "Local", "1", "1700");
                 check(f, "9600", "Local", "1", "x");
                 check(f, "9600", "", "1", "1700");
                 check(f, "9600", "Local", "0", "1700");
-                check(f, "9960", "Local", "1", "1700");
+                check(f, "9965", "Local", "1", "1700");
                 check(f, "9600", "weight", "1", "1700");
                 check(f, "9600", new string('x', 51), "1", "1700");
                 check(f, "9600", "Local", "1", "1700");
@@ -147,14 +149,14 @@ namespace Northcon.Tests
                 "Column Start must be numeric > 0 ",
                 "NAACCR Name must be supplied",
                 "Data item length must numeric > 0 ",
-                "Duplicate NAACCR Number: 9960 is not allowed.",
+                "Duplicate NAACCR Number: 9965 is not allowed.",
                 "Duplicate NAACCR Id weight is not allowed.",
                 "NAACCR Name must be 50 characters or less",
                 "",
             }, messages);
         }
 
-        [Fact(Skip = "Hangs in the test host after the first editor start; to be fixed")]
+        [Fact]
         public void CancelsAnAddedItemAndDeletesAnItem()
         {
             List<int> counts = new List<int>();
@@ -190,7 +192,7 @@ namespace Northcon.Tests
             Assert.Null(UserItem(User18, "9600"));
         }
 
-        [Fact(Skip = "Hangs in the test host after the first editor start; to be fixed")]
+        [Fact]
         public void ClosingWithUnsavedChangesOffersToSave()
         {
             foreach (string answer in new[] { "No", "Yes" })
@@ -206,7 +208,7 @@ namespace Northcon.Tests
             }
         }
 
-        [Fact(Skip = "Hangs in the test host after the first editor start; to be fixed")]
+        [Fact]
         public void BrowseFillsTheRecordLayoutsOfAMetafile()
         {
             string metafile = EditsEngineTests.MakeMetafile();

@@ -384,8 +384,10 @@ namespace Northcon
         {
             if (Reload)
             {
-                grdLayout.Columns.Clear();
+                // Rows go before columns: Mono drops the columns first, and the rows it then
+                // deselects raise SelectionChanged, which reads cells by column name.
                 grdLayout.Rows.Clear();
+                grdLayout.Columns.Clear();
                 grdLayout.Columns.Add("naaccrNum", "naaccrNum");
                 grdLayout.Columns.Add("naaccrName", "naaccrName");
                 grdLayout.Columns.Add("NaaccrId", "NaaccrId");
