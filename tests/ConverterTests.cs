@@ -15,20 +15,26 @@ namespace Northcon.Tests
         static readonly XNamespace N = "http://naaccr.org/naaccrxml";
         static readonly string Folder = Path.GetDirectoryName(typeof(NorthCon21).Assembly.Location);
 
+        /// <summary>The version 18 base dictionary, loaded once: it places the items of a record.</summary>
+        internal static readonly NAACCRDictionary Base18 = new NAACCRDictionary();
+
+        static ConverterTests()
+        {
+            Base18.LoadDictionary(Path.Combine(Folder, "Data Dictionary", "naaccr_18_base.xml"), "", false);
+        }
+
         /// <summary>
         /// A version 18 record: "num=value;..." placed at the version 18 columns, after the record
         /// type I, registry type 1, version 180 and registry id.
         /// </summary>
         internal static string Record(string items, int length = 3339, char recordType = 'I')
         {
-            NAACCRDictionary dictionary = new NAACCRDictionary();
-            dictionary.LoadDictionary(Path.Combine(Folder, "Data Dictionary", "naaccr_18_base.xml"), "", false);
             char[] line = new string(' ', length).ToCharArray();
             string all = "10=" + recordType + ";30=1;50=180;40=0000012345;" + items;
             foreach (string pair in all.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 string[] kv = pair.Split('=');
-                NAACCRItem item = dictionary._dictionaryItems.Values.Single(i => i.ItemNumber == int.Parse(kv[0]));
+                NAACCRItem item = Base18._dictionaryItems.Values.Single(i => i.ItemNumber == int.Parse(kv[0]));
                 kv[1].CopyTo(0, line, item.ColumnStart - 1, kv[1].Length);
             }
             return new string(line);

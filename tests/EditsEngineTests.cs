@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using RegistryPlus.Edits;
-using XMLExchangePlus;
 using Xunit;
 
 namespace Northcon.Tests
@@ -129,12 +128,9 @@ namespace Northcon.Tests
             string metafile = MakeMetafile();
             EditsEngine engine = new EditsEngine();
             engine.Initialize(metafile);
-            string folder = Path.GetDirectoryName(typeof(EditsEngineTests).Assembly.Location);
-            NAACCRDictionary dictionary = new NAACCRDictionary();
-            dictionary.LoadDictionary(Path.Combine(folder, "Data Dictionary", "naaccr_18_base.xml"), "", false);
 
-            engine.AddLayout(metafile, "NAACCR 18", dictionary);
-            engine.AddLayout(metafile, "NAACCR 18", dictionary);
+            engine.AddLayout(metafile, "NAACCR 18", ConverterTests.Base18);
+            engine.AddLayout(metafile, "NAACCR 18", ConverterTests.Base18);
 
             // The second call replaces the first layout of that name.
             Assert.Equal("RP_2", engine.GetLayoutTagByName("NAACCR 18"));

@@ -51,9 +51,10 @@ namespace nconv21
         /// <summary>
         /// One manual-review entry for a record. The identifying fields are copied from the version
         /// 18 input. The section number, title and description come from whichever rule flagged the
-        /// record.
+        /// record. A struct, so that each rule adds its own copy and a later rule that flags the
+        /// same record keeps the earlier entry's section, title and description.
         /// </summary>
-        public class ManualReviewItems
+        public struct ManualReviewItems
         {
             public string sPatientID;
             public string sSequenceNumberCentral;
@@ -71,14 +72,6 @@ namespace nconv21
             public string sTitle;
             public string sDescription;
 
-            /// <summary>
-            /// A rule adds a copy, so that a later rule that flags the same record keeps its own
-            /// section, title and description.
-            /// </summary>
-            public ManualReviewItems Copy()
-            {
-                return (ManualReviewItems)MemberwiseClone();
-            }
         }
         /// <summary>
         /// Initialize naacr21 directory and load 180 and 210 base dictionaries.
@@ -809,7 +802,7 @@ namespace nconv21
                 mr.sTitle = "EOD Primary Tumor[772] and Oral Cavity, Head and Neck";
                 mr.sDescription = "Primary Site Converted to C760; Review Primary Site and all staging data items";
                 mr.sSectionNumber = "2.2";
-                m_lstManReview.Add(mr.Copy());
+                m_lstManReview.Add(mr);
                 bReturn = true;
             }
             return bReturn;
@@ -823,7 +816,7 @@ namespace nconv21
                 mr.sTitle = "EOD Primary Tumor [772] and Appendix";
                 mr.sDescription = "If Schema ID [3800] = 00190 (Appendix) and EOD Primary Tumor is 050, Review Behavior and EOD Primary Tumor since code 050 removed from EOD Primary Tumor for Appendix";
                 mr.sSectionNumber = "2.3";
-                m_lstManReview.Add(mr.Copy());
+                m_lstManReview.Add(mr);
                 bReturn = true;
             }
             return bReturn;
@@ -848,7 +841,7 @@ namespace nconv21
                 mr.sTitle = "EOD Primary Tumor [772] and Corpus Carcinoma and Carcinosarcoma";
                 mr.sDescription = "If Schema ID [3800] = 00530 (Corpus Carcinoma and Carcinosarcoma) and Histology ICDO3 [522] = 8380 and Behavior ICDO3 [523] = 2, review EOD Primary Tumor (Codes 050, 070 and 080 added)";
                 mr.sSectionNumber = "2.5A";
-                m_lstManReview.Add(mr.Copy());
+                m_lstManReview.Add(mr);
                 sAJCC_ID_V21 = "53";
                 bReturn = true;
             }
@@ -884,7 +877,7 @@ namespace nconv21
                         mr.sTitle = "TNM Edition, AJCC Staging and Corpus Carcinoma and Carcinosarcoma";
                         mr.sDescription = "If Primary Site [400] = C540-C549, C559 and Histology ICDO3 [522] = 8380 and Behavior ICDO3 [523] = 2, AJCC ID converted from XX to 53 and now stageable; OPTIONAL review of TNM for those collecting/requiring AJCC TNM 8th Ed. (related to EOD Primary Tumor [772] and Corpus Carcinoma and Carcinosarcoma above)";
                         mr.sSectionNumber = "5.00";
-                        m_lstManReview.Add(mr.Copy());
+                        m_lstManReview.Add(mr);
                         sTNM_Edition_V21 = "08";
                         iReturn = 2;
                     }
@@ -911,7 +904,7 @@ namespace nconv21
                 mr.sTitle = "EOD Primary Tumor [772] and Fallopian Tube A";
                 mr.sDescription = "If Schema ID [3800] = 00553 (Fallopian Tube) and Histology ICDO3 [522] = 8441 and Behavior ICDO3 [523] = 2, review EOD Primary Tumor (Codes 050, 070 and 080 added)";
                 mr.sSectionNumber = "2.7A";
-                m_lstManReview.Add(mr.Copy());
+                m_lstManReview.Add(mr);
                 bReturn = true;
             }
             // This check is independent of the one above. A record can be added to the review list
@@ -921,7 +914,7 @@ namespace nconv21
                 mr.sTitle = "EOD Primary Tumor [772] and Fallopian Tube B";
                 mr.sDescription = "If Schema ID [3800] = 00553 (Fallopian Tube) and EOD Primary Tumor = 200, review EOD Primary Tumor and Primary Site ";
                 mr.sSectionNumber = "2.7B";
-                m_lstManReview.Add(mr.Copy());
+                m_lstManReview.Add(mr);
             }
             return bReturn;
         }
@@ -953,7 +946,7 @@ namespace nconv21
                         mr.sTitle = "TNM Edition, AJCC Staging and Ovary and Fallopian Tube";
                         mr.sDescription = "If Primary Site [400] = C569, C570, C481-C488 and Histology ICDO3 [522] = 8441 and Behavior ICDO3 [523] = 2, AJCC ID converted from XX to 55 and now stageable; OPTIONAL review of TNM for those collecting/requiring AJCC TNM 8th Ed.  (related to EOD Primary Tumor [772] and Fallopian Tube A above)";
                         mr.sSectionNumber = "6.0";
-                        m_lstManReview.Add(mr.Copy());
+                        m_lstManReview.Add(mr);
                         sTNM_Edition_V21 = "08";
                         iReturn = 2;
                     }
@@ -971,7 +964,7 @@ namespace nconv21
                 mr.sTitle = "EOD Primary Tumor [772] and Plasma Cell Disorders";
                 mr.sDescription = "If Schema ID [3800] = 00822 (Plasma Cell Disorders) and EOD Primary Tumor [772] = 500 and Histology ICDO3 [522] = 9731 or 9734, Histology ICDO3 converted to 9732; Review EOD Primary Tumor, EOD Regional Nodes, Histology, and appropriate SSDIs";
                 mr.sSectionNumber = "2.9";
-                m_lstManReview.Add(mr.Copy());
+                m_lstManReview.Add(mr);
                 sHistology_V21 = "9732";
                 bReturn = true;
             }
@@ -992,7 +985,7 @@ namespace nconv21
                 mr.sTitle = "EOD Regional Nodes [774] and Cervical Lymph Nodes, Unknown Primary of Head and Neck ";
                 mr.sDescription = "If Schema ID [3800] is 00060 (Cervical Lymph Nodes, Unknown Primary of Head and Neck) and EOD Regional Nodes = 000, Schema Discriminator 1 is converted to 1; Review Primary Site and all staging data items ";
                 mr.sSectionNumber = "2.A";
-                m_lstManReview.Add(mr.Copy());
+                m_lstManReview.Add(mr);
                 sSchemaDiscriminator1_V21 = "1";
                 bReturn = true;
             }
@@ -1010,7 +1003,7 @@ namespace nconv21
                 mr.sTitle = "EOD Regional Nodes [774] and Melanoma Iris";
                 mr.sDescription = "If Schema ID [3800] = 00671 (Melanoma Iris) and EOD Regional Nodes is 400, convert EOD Regional Nodes to 300, review since discrete tumor deposits does not typically apply to Melanoma Iris";
                 mr.sSectionNumber = "2.B";
-                m_lstManReview.Add(mr.Copy());
+                m_lstManReview.Add(mr);
                 sEODRegional_V21 = "300";
                 bReturn = true;
             }
@@ -1250,7 +1243,7 @@ namespace nconv21
                     mr.sTitle = "TNM Edition, AJCC Staging and Paget Disease of Breast, Behavior In Situ";
                     mr.sDescription = "If Primary Site [400] = C500-C509 and Histology ICDO3 [522] = 8540 or 8543 and Behavior ICDO3 [523] = 2, AJCC ID converted from XX to 48.1 and now stageable; OPTIONAL review of TNM for those collecting/requiring AJCC TNM 8th Ed. ";
                     mr.sSectionNumber = "7.0";
-                    m_lstManReview.Add(mr.Copy());
+                    m_lstManReview.Add(mr);
                     sTNM_Edition_V21 = "08";
                     sReturn += ",TNM";
                 }

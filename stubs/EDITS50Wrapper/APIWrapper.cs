@@ -479,11 +479,14 @@ namespace EDITS50Wrapper
             m.LayoutTag = layoutTag;
             m.Record = data ?? "";
             List<Field> fields = Fields(m, editTag);
+            CallbackDebugFunction reportLine = Callback<CallbackDebugFunction>(debugCallback);
+            CallbackDebugVarsFunction reportVariable = Callback<CallbackDebugVarsFunction>(variablesCallback);
+            CallbackDebugFieldsFunction reportField = Callback<CallbackDebugFieldsFunction>(fieldsCallback);
             for (int i = 0; i < fields.Count; i++)
             {
-                Callback<CallbackDebugFunction>(debugCallback)(ptr2object, i + 1, 1, "check that " + fields[i].Name + " is not blank");
-                Callback<CallbackDebugVarsFunction>(variablesCallback)(ptr2object, i + 1, 1, fields[i].Name, fields[i].Value, 1);
-                Callback<CallbackDebugFieldsFunction>(fieldsCallback)(ptr2object, fields[i].Name);
+                reportLine(ptr2object, i + 1, 1, "check that " + fields[i].Name + " is not blank");
+                reportVariable(ptr2object, i + 1, 1, fields[i].Name, fields[i].Value, 1);
+                reportField(ptr2object, fields[i].Name);
             }
             string message = BlankMessage(fields);
             if (message != null)
