@@ -45,6 +45,7 @@ namespace Northcon.Tests
             string dir = Path.Combine(Path.GetTempPath(), "nconv" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             string file = Path.Combine(dir, name);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllLines(file, lines);
             return file;
         }
@@ -67,7 +68,7 @@ namespace Northcon.Tests
             Assert.Empty(dialogs.Messages);
             Assert.EndsWith("cases_V21.xml", result);
 
-            // The document is written at the name given to StartDocument: the input up to its dot.
+            // The document is written at the name given to StartDocument: the input without its extension.
             XDocument xml = XDocument.Load(Path.Combine(Path.GetDirectoryName(file), "cases"));
             XElement root = xml.Root;
             Assert.Equal(N + "NaaccrData", root.Name);
@@ -104,6 +105,42 @@ namespace Northcon.Tests
             NorthCon21.ManualReviewItems review = Assert.Single(converter.ManualReviewList);
             Assert.Equal("2.2", review.sSectionNumber);
             Assert.Equal("00000002", review.sPatientID);
+        }
+
+        /// <summary>
+        /// A file named through "./" in a folder with a dot converts beside itself, and a user item
+        /// that ends in the last column of the record reaches the XML.
+        /// </summary>
+        [Fact]
+        public void ConvertsARelativePathAndAFieldInTheLastColumns()
+        {
+            string dictionaries = Path.Combine(Folder, "Data Dictionary");
+            string user = "<NaaccrDictionary naaccrVersion=\"{0}\" xmlns=\"http://naaccr.org/naaccrxml\"><ItemDefs><ItemDef naaccrNum=\"9701\" "
+                + "naaccrId=\"stateItemB\" naaccrName=\"State Item B\" {1}length=\"2\" parentXmlElement=\"Tumor\" /></ItemDefs></NaaccrDictionary>";
+            File.WriteAllText(Path.Combine(dictionaries, "UserDefined_V18.xml"), string.Format(user, "180", "startColumn=\"3338\" "));
+            File.WriteAllText(Path.Combine(dictionaries, "UserDefined_V21.xml"), string.Format(user, "210", ""));
+            string file = WriteFile(Path.Combine("v1.2", "cases.txt"), Record("20=00000001").Substring(0, 3337) + "ZZ");
+            string current = Environment.CurrentDirectory;
+            try
+            {
+                Environment.CurrentDirectory = Path.GetDirectoryName(file);
+                NorthCon21 converter = new NorthCon21();
+                Dialogs dialogs = Dialogs.Run(() =>
+                {
+                    Assert.True(converter.Initialize());
+                    Assert.True(converter.VerifyDataFile("./cases.txt"));
+                    Assert.NotEqual("", converter.ConvertTo21("./cases.txt"));
+                });
+                Assert.Empty(dialogs.Messages);
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+                File.Delete(Path.Combine(dictionaries, "UserDefined_V18.xml"));
+                File.Delete(Path.Combine(dictionaries, "UserDefined_V21.xml"));
+            }
+            XElement tumor = XDocument.Load(Path.Combine(Path.GetDirectoryName(file), "cases")).Root.Element(N + "Patient").Element(N + "Tumor");
+            Assert.Equal("ZZ", Item(tumor, "stateItemB"));
         }
 
         static string Item(XElement parent, string naaccrId)

@@ -238,10 +238,10 @@ namespace nconv21
             try
             {
                 string sInputFile = sDataFile;
-                // The output name uses everything before the first dot. A dot in a directory name
-                // cuts the path there.
-                int iDot = sDataFile.IndexOf(".");
-                if (iDot > -1)
+                // The output name is the input without its extension: the last dot after the last
+                // folder separator, so that a dot in a folder name or in "./" is kept.
+                int iDot = sDataFile.LastIndexOf(".");
+                if (iDot > sDataFile.LastIndexOfAny(new char[] { '/', '\\' }))
                     sDataFile = sDataFile.Substring(0, iDot);
                 string sOutDir = Path.Combine(m_sDefaultdir, "Output");
                 // Example: for input "cases.txt" the output is "<exe dir>\Output\cases_V21.xml".
@@ -356,9 +356,9 @@ namespace nconv21
             {
                 var item = pair.Value;
                 // ColumnStart is 1-based. Example: ColumnStart 17 and Length 3 give Substring(16,
-                // 3). A field that ends at or past the end of the line is not overwritten and
-                // keeps its previous value.
-                if (item.ColumnStart + item.Length < flatBuffer.Length)
+                // 3). A field that ends past the end of the line is not overwritten and keeps its
+                // previous value.
+                if (item.ColumnStart - 1 + item.Length <= flatBuffer.Length)
                     m_naaccrDataBuffer18[item.ItemNumber].DataValue = flatBuffer.Substring(item.ColumnStart - 1, item.Length);
             }
             // Version 21 values are cleared for each record. Items missing from version 18 stay
