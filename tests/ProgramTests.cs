@@ -126,8 +126,11 @@ namespace Northcon.Tests
                 Click(f, "btnSaveItem");
                 messages.Add(Dialogs.Current.Messages.Count > before ? Dialogs.Current.Messages.Last() : "");
             };
+            string selected = null;
             StartEditor(f =>
             {
+                // The row selected before Add is checked for duplicates too.
+                selected = Grid(f).SelectedRows[0].Cells["naaccrNum"].Value.ToString();
                 Click(f, "btnAdd");
                 Dialogs.Find<ComboBox>(f, "cmbParentElement").SelectedIndex = 0;
                 check(f, "", "Local", "1", "1700");
@@ -136,7 +139,7 @@ namespace Northcon.Tests
                 check(f, "9600", "Local", "1", "x");
                 check(f, "9600", "", "1", "1700");
                 check(f, "9600", "Local", "0", "1700");
-                check(f, "9965", "Local", "1", "1700");
+                check(f, selected, "Local", "1", "1700");
                 check(f, "9600", "weight", "1", "1700");
                 check(f, "9600", new string('x', 51), "1", "1700");
                 check(f, "9600", "Local", "1", "1700");
@@ -149,7 +152,7 @@ namespace Northcon.Tests
                 "Column Start must be numeric > 0 ",
                 "NAACCR Name must be supplied",
                 "Data item length must numeric > 0 ",
-                "Duplicate NAACCR Number: 9965 is not allowed.",
+                "Duplicate NAACCR Number: " + selected + " is not allowed.",
                 "Duplicate NAACCR Id weight is not allowed.",
                 "NAACCR Name must be 50 characters or less",
                 "",
@@ -205,6 +208,7 @@ namespace Northcon.Tests
                 });
                 Assert.Equal("There are unsaved changes to the grid data. Do you want to save?", dialogs.Messages.Last());
                 Assert.Equal(answer == "Yes", UserItem(User18, "9601") != null);
+                Assert.Equal(answer == "Yes", UserItem(User21, "9601") != null);
             }
         }
 

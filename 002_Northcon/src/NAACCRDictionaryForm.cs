@@ -203,6 +203,8 @@ namespace Northcon
             // The new blank row always goes in at index 0. btnCancelUpdate_Click removes index 0,
             // so the cancel depends on this position.
             grdLayout.Rows.Insert(0,1);
+            // Mono keeps the row selected before selected too, and ValidateDataItems skips it.
+            grdLayout.ClearSelection();
             grdLayout.Rows[0].Selected = true;
             grdLayout.FirstDisplayedScrollingRowIndex = 0;
             btnAdd.Enabled = false;
@@ -1177,15 +1179,18 @@ namespace Northcon
         }
 
         /// <summary>
-        /// Answering Yes saves only the version 18 user dictionary, using the current local
-        /// version. The 21 file and the base dictionary are not written on close.
+        /// Answering Yes saves both user dictionaries from the grid, as Save Dictionary does. The
+        /// base dictionary is not written on close.
         /// </summary>
         private void NAACCRDictionaryForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             if (m_isDirty)
             {
                 if (MessageBox.Show("There are unsaved changes to the grid data. Do you want to save?", "Save Layout",MessageBoxButtons.YesNo)==DialogResult.Yes)
+                {
                     SaveLocalDictionary(m_dictdir + @"\" + Global.UserDefinedDictionaryName_18, m_localDictionaryVersion);
+                    SaveLocalDictionary(m_dictdir + @"\" + Global.UserDefinedDictionaryName_21, "210");
+                }
             }
         }
 
