@@ -58,18 +58,21 @@ namespace Northcon.Tests
                 Record("20=00000002;390=20190101;400=C020;3800=00112;772=800"),
                 Record("20=00000003;390=20170101;400=C510;3800=00500;3836=32;1506=99;1430=1"));
             NorthCon21 converter = new NorthCon21();
-            string result = null;
+            string result = null, second = null;
             Dialogs dialogs = Dialogs.Run(() =>
             {
                 Assert.True(converter.Initialize());
                 Assert.True(converter.VerifyDataFile(file));
                 result = converter.ConvertTo21(file);
+                // A second conversion on the same instance works as the first.
+                second = converter.ConvertTo21(file);
             });
             Assert.Empty(dialogs.Messages);
-            Assert.EndsWith("cases_V21.xml", result);
+            Assert.Equal(result, second);
 
-            // The document is written at the name given to StartDocument: the input without its extension.
-            XDocument xml = XDocument.Load(Path.Combine(Path.GetDirectoryName(file), "cases"));
+            // The document is written, and returned, at the input's path without its extension.
+            Assert.Equal(Path.Combine(Path.GetDirectoryName(file), "cases"), result);
+            XDocument xml = XDocument.Load(result);
             XElement root = xml.Root;
             Assert.Equal(N + "NaaccrData", root.Name);
             Assert.Equal("http://naaccr.org/naaccrxml/naaccr-dictionary-210.xml", (string)root.Attribute("baseDictionaryUri"));

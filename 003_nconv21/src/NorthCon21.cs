@@ -135,8 +135,8 @@ namespace nconv21
             }
             else
             {
-                // The reader is closed on the success path and on the inconsistency path. On the
-                // early returns it is left open.
+                // The reader is closed on every return below. A line shorter than 19 characters
+                // throws and leaves it open.
                 StreamReader reader = new StreamReader(sDataFile);
                 while (!reader.EndOfStream)
                 {
@@ -154,6 +154,7 @@ namespace nconv21
                 }
                 if (m_sVersion != "180")
                 {
+                    reader.Close();
                     MessageBox.Show("Input file must be of version 180");
                     return false;
                 }
@@ -165,6 +166,7 @@ namespace nconv21
                     string ext = Path.GetExtension(sDataFile);
                     if (ext.ToUpper().Trim() == ".XML")
                     {
+                        reader.Close();
                         MessageBox.Show("File cannot be of the xml file type. File must be a valid NAACCR 180 fixed width file.");
                         return false;
                     }
@@ -243,11 +245,9 @@ namespace nconv21
                 int iDot = sDataFile.LastIndexOf(".");
                 if (iDot > sDataFile.LastIndexOfAny(new char[] { '/', '\\' }))
                     sDataFile = sDataFile.Substring(0, iDot);
-                string sOutDir = Path.Combine(m_sDefaultdir, "Output");
-                // Example: for input "cases.txt" the output is "<exe dir>\Output\cases_V21.xml".
-                // Only this path is returned. The name actually written is the one given to
-                // StartDocument.
-                string sOutputFile = sOutDir + @"\" + sDataFile + "_V21.xml";
+                // Example: for input "cases.txt" the output is "cases", beside the input. This is
+                // the name given to StartDocument, and the path returned.
+                string sOutputFile = sDataFile;
 
                 // WriteEmptyElement is false, so items whose value is empty are left out of the
                 // XML.
@@ -263,7 +263,7 @@ namespace nconv21
                 while (!reader.EndOfStream)
                 {
                     // A failure on any record shows the error and returns an empty string. The
-                    // document is then left unclosed and the remaining records are skipped.
+                    // document and the reader are closed and the remaining records are skipped.
                     try
                     {
                         iRecordCount++;
@@ -289,6 +289,8 @@ namespace nconv21
                     }
                     catch (Exception ex)
                     {
+                        reader.Close();
+                        enf.CloseDocument();
                         MessageBox.Show(ex.Message + " in " + ex.StackTrace);
                         return "";
                     }
@@ -310,6 +312,9 @@ namespace nconv21
         /// </summary>
         public void InitializeBuffers()
         {
+            // Emptied first, so that a second conversion on the same instance builds them again.
+            m_naaccrDataBuffer18.Clear();
+            m_naaccrDataBuffer21.Clear();
             //
             // Populate 18 data buffer
             //
@@ -932,8 +937,8 @@ namespace nconv21
             if (iDxYear >= 2018 && iDxYear <= 2020)
             {
                 int iPrimarySite = GetIntegerPrimarySite(sPrimarySite);
-                // Only C569 and C570 are tested here.
-                if ((iPrimarySite == 569 || iPrimarySite == 570)
+                // C569, C570 and C481-C488, as the review description says.
+                if ((iPrimarySite == 569 || iPrimarySite == 570 || (iPrimarySite >= 481 && iPrimarySite <= 488))
                     && sHistology == "8441" && sBehavior == "2")
                 {
                     sAJCC_ID_V21 = "55";

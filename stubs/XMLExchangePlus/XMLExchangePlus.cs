@@ -177,6 +177,8 @@ namespace XMLExchangePlus
 
         public void CloseDocument()
         {
+            if (m_writer == null)
+                return;
             m_writer.WriteEndElement();
             m_writer.WriteEndDocument();
             m_writer.Close();
