@@ -136,6 +136,7 @@ namespace Northcon.Tests
                 check(f, "", "Local", "1", "1700");
                 check(f, "abc", "Local", "1", "1700");
                 check(f, "9400", "Local", "1", "1700");
+                check(f, "10000", "Local", "1", "1700");
                 check(f, "9600", "Local", "1", "x");
                 check(f, "9600", "", "1", "1700");
                 check(f, "9600", "Local", "0", "1700");
@@ -149,6 +150,7 @@ namespace Northcon.Tests
                 "NAACCR Item number must be supplied",
                 "NAACCR Number must be numeric > 0 ",
                 "NAACCR Item number must be supplied and has to be greater than or equal to 9500",
+                "NAACCR Item number must be 9999 or less",
                 "Column Start must be numeric > 0 ",
                 "NAACCR Name must be supplied",
                 "Data item length must numeric > 0 ",
@@ -174,6 +176,9 @@ namespace Northcon.Tests
                 Assert.Equal("Cancel", Dialogs.Find<Button>(f, "btnDelete").Text);
                 Click(f, "btnDelete");
                 counts.Add(Grid(f).Rows.Count);
+                // Cancel Update goes with the cancelled row: no other row is removed.
+                Click(f, "btnCancelUpdate");
+                counts.Add(Grid(f).Rows.Count);
             });
             Dialogs dialogs = StartEditor(f =>
             {
@@ -190,7 +195,7 @@ namespace Northcon.Tests
                 counts.Add(Grid(f).Rows.Count);
                 // Closing then offers to save, and Yes writes the dictionary without the item.
             });
-            Assert.Equal(new[] { 13, 12, 12, 13, 12 }, counts);
+            Assert.Equal(new[] { 13, 12, 12, 12, 13, 12 }, counts);
             Assert.Contains("Delete Local One(9600)?", dialogs.Messages);
             Assert.Null(UserItem(User18, "9600"));
         }
@@ -204,6 +209,9 @@ namespace Northcon.Tests
                 {
                     AddItem(f, "9601", "Local Two");
                     Click(f, "btnSaveItem");
+                    // A row added and cancelled after it leaves that change unsaved.
+                    Click(f, "btnAdd");
+                    Click(f, "btnDelete");
                     Dialogs.Current.Button = answer;
                 });
                 Assert.Equal("There are unsaved changes to the grid data. Do you want to save?", dialogs.Messages.Last());

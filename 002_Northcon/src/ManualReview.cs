@@ -318,15 +318,16 @@ namespace Northcon
             {
 
                 // The workbook is saved into the Manual_Review folder beside the executable. Any
-                // failure in SaveAs is caught and closes Excel. On success, Excel stays open and
+                // failure in SaveAs is shown and closes Excel. On success, Excel stays open and
                 // visible.
                 sPath = Path.Combine(Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), "Manual_Review") + "\\Manual_Review_Report.xls";
                 wb.SaveAs(sPath, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, Microsoft.Office.Interop.Excel.XlSaveAsAccessMode.xlNoChange, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
 
                 Cursor.Current = Cursors.Default;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show("The report was not written to " + sPath + ": " + ex.Message);
                 excel.Quit();
             }
 

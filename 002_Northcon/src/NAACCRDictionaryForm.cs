@@ -39,18 +39,20 @@ namespace Northcon
 
         /// <summary>
         /// Opening and closing right away only checks that the file can be opened. New=False stops
-        /// SQLite from creating a missing file. On failure the message is shown, but m_sql_con is
-        /// left set.
+        /// SQLite from creating a missing file. On failure the message is shown and false is
+        /// returned. The connection of an earlier metafile is released first.
         /// </summary>
-        private void SetConnection(string filename)
+        private bool SetConnection(string filename)
         {
             m_metafile = filename;
             if (m_metafile == "")
             {
                 System.Windows.Forms.MessageBox.Show("Please select an EDITS metafile.");
-                return;
+                return false;
             }
 
+            if (m_sql_con != null)
+                m_sql_con.Dispose();
             m_sql_con = new SQLiteConnection("Data Source=" + m_metafile + ";Version=3;New=False;");
             try
             {
@@ -60,8 +62,9 @@ namespace Northcon
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
-                return;
+                return false;
             }
+            return true;
         }
         /// <summary>
         /// Opens the connection if needed and leaves it open after the query. Returns the first
@@ -318,6 +321,13 @@ namespace Northcon
             if (num < 9500)
             {
                 MessageBox.Show("NAACCR Item number must be supplied and has to be greater than or equal to 9500");
+                return false;
+            }
+            // LoadGrid shows no number above 9999 but 12010, so such an item would be lost on
+            // the next save.
+            if (num > 9999 && num != 12010)
+            {
+                MessageBox.Show("NAACCR Item number must be 9999 or less");
                 return false;
             }
             if (txtNAACCRName.Text == "")
@@ -944,7 +954,8 @@ namespace Northcon
                 }
 
                 // Get agencies
-                SetConnection(txtMetafile.Text);
+                if (!SetConnection(txtMetafile.Text))
+                    return;
                 DataTable dt = LoadDatainTable("select PKey, OrgName from ee_agencies;");
                 foreach (DataRow dr in dt.Rows)
                 {
@@ -1031,9 +1042,9 @@ namespace Northcon
         }
 
         /// <summary>
-        /// A row with no name is the blank row from Add, so it is removed without confirmation and
-        /// the dirty flag is cleared. A named row needs a Yes, and its removal marks the grid
-        /// dirty.
+        /// A row with no name is the blank row from Add, so it is removed without confirmation,
+        /// Cancel Update is disabled with it, and the dirty flag keeps the earlier edits. A named
+        /// row needs a Yes, and its removal marks the grid dirty.
         /// </summary>
         private void btnDelete_Click(object sender, EventArgs e)
         {
@@ -1053,7 +1064,7 @@ namespace Northcon
             {
                 grdLayout.Rows.RemoveAt(grdLayout.SelectedRows[0].Index);
                 btnAdd.Enabled = true;
-                m_isDirty = false;
+                btnCancelUpdate.Enabled = false;
             }
             btnDelete.Text = "Delete";
         }
@@ -1099,6 +1110,10 @@ namespace Northcon
                             grdLayout.Rows[rowIndex].Cells["padding"].Value.ToString() : "";
                         string trim = grdLayout.Rows[rowIndex].Cells["trim"].Value != null ?
                             grdLayout.Rows[rowIndex].Cells["trim"].Value.ToString() : "";
+                        string groupItem = grdLayout.Rows[rowIndex].Cells["groupItem"].Value != null ?
+                            grdLayout.Rows[rowIndex].Cells["groupItem"].Value.ToString() : "";
+                        string containedItems = grdLayout.Rows[rowIndex].Cells["containedItems"].Value != null ?
+                            grdLayout.Rows[rowIndex].Cells["containedItems"].Value.ToString() : "";
                         if (grdLayout.Rows[rowIndex].Cells["startColumn"].Value != null)
                         {
                             int startColumn;
@@ -1106,8 +1121,8 @@ namespace Northcon
                                 columnStart = Convert.ToInt32(grdLayout.Rows[rowIndex].Cells["startColumn"].Value);
                             else columnStart = 0;
                         }
-                        // Each value is wrapped in double quotes. Only ten values are written per
-                        // row, against the twelve names in the header line.
+                        // Each value is wrapped in double quotes, one for each of the twelve names in
+                        // the header line.
                         LayoutItems = "\"" + grdLayout.Rows[rowIndex].Cells["naaccrNum"].Value.ToString() + "\",\"" +
                             grdLayout.Rows[rowIndex].Cells["naaccrName"].Value.ToString() + "\",\"" +
                             grdLayout.Rows[rowIndex].Cells["naaccrId"].Value.ToString() + "\",\"" +
@@ -1117,7 +1132,9 @@ namespace Northcon
                             recordTypes + "\",\"" +
                             dataType + "\",\"" +
                             padding + "\",\"" +
-                            trim + "\"";
+                            trim + "\",\"" +
+                            groupItem + "\",\"" +
+                            containedItems + "\"";
                         if (LocalOnly)
                         {
                             if (naaccrNumber >= 9500)
@@ -1168,13 +1185,13 @@ namespace Northcon
         }
 
         /// <summary>
-        /// DataBoundItem is cast to DataRowView, which needs the grid to be bound to a DataTable.
-        /// The rows here are added directly.
+        /// The rows here are added directly, so they have no DataRowView behind them, and an edit
+        /// of such a row marks the grid dirty.
         /// </summary>
         private void grdLayout_CellEndEdit(object sender, DataGridViewCellEventArgs e)
         {
             DataGridViewRow row = grdLayout.Rows[e.RowIndex];
-            if (((DataRowView)row.DataBoundItem).Row.RowState != DataRowState.Unchanged || this.grdLayout.IsCurrentRowDirty)
+            if (!(row.DataBoundItem is DataRowView) || ((DataRowView)row.DataBoundItem).Row.RowState != DataRowState.Unchanged || this.grdLayout.IsCurrentRowDirty)
                 m_isDirty = true;
         }
 
