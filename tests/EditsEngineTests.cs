@@ -230,10 +230,12 @@ namespace Northcon.Tests
             Assert.Equal("Dx Date, Site (NAACCR)", error.EditName);
             Assert.Equal("Blank field(s): Primary Site", error.Message);
             Assert.Empty(engine.Debug("E2", "L1", Good));
+            Assert.Contains("Edit not found: E9", Assert.Throws<Exception>(() => engine.Debug("E9", "L1", Good)).Message);
 
-            // E1 is the one single-field edit of S1 that checks the site; E2 is multi-field.
+            // E1 is the one single-field edit of S1 that checks the site; E2 is multi-field, so the
+            // date has no single-field edit to run, which is an error and not a clean run.
             Assert.Equal("Primary Site (SEER)", Assert.Single(engine.RunSingleFieldEdit("S1", "L1", NoSite, "Primary Site")).EditName);
-            Assert.Empty(engine.RunSingleFieldEdit("S1", "L1", NoSite, "Date of Diagnosis"));
+            Assert.Contains("Edit not found", Assert.Throws<Exception>(() => engine.RunSingleFieldEdit("S1", "L1", NoSite, "Date of Diagnosis")).Message);
         }
     }
 }

@@ -194,8 +194,9 @@ namespace RegistryPlus.Edits
             string tquery = "select max(pkey) from ee_layouts";
 
             // The new layout key is one past the highest existing key. For example, a max of 12
-            // gives pkey 13 and layouttag 'RP_13'.
-            int pkey = int.Parse(this.ExecuteScalar(tquery));
+            // gives pkey 13 and layouttag 'RP_13'. An empty table has no max and gives pkey 1.
+            int pkey;
+            int.TryParse(this.ExecuteScalar(tquery), out pkey);
             pkey++;
             // This number is also written as layoutpkey on every pivot row below, so the pivot
             // rows point at the layout inserted here.
@@ -208,8 +209,8 @@ namespace RegistryPlus.Edits
 
             this.ExecuteQuery(tquery);
 
-            //get the max pkey
-            pkey = int.Parse(this.ExecuteScalar("select max(pkey) from ee_layoutfieldspivot"));
+            //get the max pkey; an empty table gives 0
+            int.TryParse(this.ExecuteScalar("select max(pkey) from ee_layoutfieldspivot"), out pkey);
 
             //Save all the fields in the input data
             string tquery4 = "";
@@ -267,6 +268,7 @@ namespace RegistryPlus.Edits
                 // point, the transaction is disposed without commit and none of the rows are kept.
                 tran.Commit();
             }
+            sql_con.Dispose();
 
             return;
 
@@ -542,6 +544,7 @@ namespace RegistryPlus.Edits
                 ret = APIWrapper.Edit_OpenCursor(this.MetafileIndex, "nullcursor", sql);
                 if (ret != 0)
                 {
+                    gch.Free();
                     Errors = Common.GetEngineErrors(MetafileIndex);
                     throw new Exception(Errors);
                 }
@@ -852,14 +855,13 @@ string check_limit_to_list, string check_between)
 
                 }
 
-                // When the run fails, the exception leaves both handles allocated.
+                // Both handles are freed before a failed run throws.
+                refthis.Free();
+                gch.Free();
                 if (ret != 0)
                 {
                     throw new Exception(Common.GetEngineErrors(MetafileIndex));
                 }
-
-                refthis.Free();
-                gch.Free();
 
                 return EditErrors;
             }
@@ -949,8 +951,9 @@ string check_limit_to_list, string check_between)
             APIWrapper.CallbackRunEdits cberr = new APIWrapper.CallbackRunEdits(MyEditResults);
             GCHandle gcherr = GCHandle.Alloc(cberr);
 
-            // A second handle to this instance is allocated here and replaces the first, and only
-            // this one is freed at the end.
+            // The first handle to this instance is freed before a second one is allocated here,
+            // and this one is freed at the end.
+            refthis.Free();
             refthis = GCHandle.Alloc(this);
             ptr2this = GCHandle.ToIntPtr(refthis);
             pdbgCbk = Marshal.GetFunctionPointerForDelegate(d);
@@ -1000,16 +1003,23 @@ string check_limit_to_list, string check_between)
             ret = APIWrapper.Edit_UpdateRecordByTag(this.MetafileIndex, layout_tag, data);
 
             //Call the run an edit
-            ret = APIWrapper.Edit_DebugEdit(this.MetafileIndex, edittag, layout_tag, data, ptr2this, pdbgCbk, pvarCbk, pfieldCbk, pCbk);
+            if (ret == 0)
+                ret = APIWrapper.Edit_DebugEdit(this.MetafileIndex, edittag, layout_tag, data, ptr2this, pdbgCbk, pvarCbk, pfieldCbk, pCbk);
 
             //Check for errors
             int ecnt = 0;
-            ret = APIWrapper.Edit_GetEngineErrorsCount(this.MetafileIndex, ref ecnt);
+            if (ret == 0)
+                ret = APIWrapper.Edit_GetEngineErrorsCount(this.MetafileIndex, ref ecnt);
             string Errors = "";
 
-            // Only a failed error-count call raises an exception, and only when there is error
-            // text. The return codes of the update and debug calls are overwritten without being
-            // checked.
+            refthis.Free();
+            gch.Free();
+            gchvar.Free();
+            gchfield.Free();
+            gcherr.Free();
+
+            // A failed update, debug run (for example with no edit tag found) or error-count call
+            // raises an exception when there is error text.
             if (ret != 0)
             {
                 Errors = Common.GetEngineErrors(MetafileIndex);
@@ -1017,12 +1027,6 @@ string check_limit_to_list, string check_between)
                 if (Errors != "") throw new Exception("Error running RunSingleFieldEdit: " + Errors);
 
             }
-
-            refthis.Free();
-            gch.Free();
-            gchvar.Free();
-            gchfield.Free();
-            gcherr.Free();
 
             return EditErrors;
         }
@@ -1199,8 +1203,9 @@ string check_limit_to_list, string check_between)
             APIWrapper.CallbackRunEdits cberr = new APIWrapper.CallbackRunEdits(MyEditResults);
             GCHandle gcherr = GCHandle.Alloc(cberr);
 
-            // A second handle to this instance is allocated here and replaces the first, and only
-            // this one is freed at the end.
+            // The first handle to this instance is freed before a second one is allocated here,
+            // and this one is freed at the end.
+            refthis.Free();
             refthis = GCHandle.Alloc(this);
             ptr2this = GCHandle.ToIntPtr(refthis);
             pdbgCbk = Marshal.GetFunctionPointerForDelegate(d);
@@ -1215,11 +1220,19 @@ string check_limit_to_list, string check_between)
             int ret = 0;
 
             ret = APIWrapper.Edit_UpdateRecordByTag(this.MetafileIndex, layouttag, data);
-            ret = APIWrapper.Edit_DebugEdit(this.MetafileIndex, edittag, layouttag, data, ptr2this, pdbgCbk, pvarCbk, pfieldCbk, pCbk);
+            if (ret == 0)
+                ret = APIWrapper.Edit_DebugEdit(this.MetafileIndex, edittag, layouttag, data, ptr2this, pdbgCbk, pvarCbk, pfieldCbk, pCbk);
 
             int ecnt = 0;
-            ret = APIWrapper.Edit_GetEngineErrorsCount(this.MetafileIndex, ref ecnt);
+            if (ret == 0)
+                ret = APIWrapper.Edit_GetEngineErrorsCount(this.MetafileIndex, ref ecnt);
             string Errors = "";
+
+            refthis.Free();
+            gch.Free();
+            gchvar.Free();
+            gchfield.Free();
+            gcherr.Free();
 
             if (ret != 0)
             {
@@ -1228,12 +1241,6 @@ string check_limit_to_list, string check_between)
                 if (Errors != "") throw new Exception("Error running RunSingleFieldEdit: " + Errors);
 
             }
-
-            refthis.Free();
-            gch.Free();
-            gchvar.Free();
-            gchfield.Free();
-            gcherr.Free();
 
             return EditErrors;
         }
