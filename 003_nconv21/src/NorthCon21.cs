@@ -247,7 +247,6 @@ namespace nconv21
                     sDataFile = sDataFile.Substring(0, iDot);
                 // Example: for input "cases.txt" the output is "cases", beside the input. This is
                 // the name given to StartDocument, and the path returned.
-                string sOutputFile = sDataFile;
 
                 // WriteEmptyElement is false, so items whose value is empty are left out of the
                 // XML.
@@ -299,7 +298,7 @@ namespace nconv21
                 reader.Close();
                 reader.Dispose();
 
-                return sOutputFile;
+                return sDataFile;
             }
             catch (Exception ex)
             {
