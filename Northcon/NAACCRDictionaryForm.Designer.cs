@@ -25,7 +25,7 @@ namespace Northcon
             this.btnSave = new System.Windows.Forms.Button();
             this.grpEditsMetafile = new System.Windows.Forms.GroupBox();
             this.label12 = new System.Windows.Forms.Label();
-            this.cmbMetafiles = new System.Windows.Forms.ComboBox();
+            this.cmbRecordLayouts = new System.Windows.Forms.ComboBox();
             this.btnSelectMetafile = new System.Windows.Forms.Button();
             this.txtMetafile = new System.Windows.Forms.TextBox();
             this.label11 = new System.Windows.Forms.Label();
@@ -131,7 +131,7 @@ namespace Northcon
             this.grpEditsMetafile.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
             this.grpEditsMetafile.BackColor = System.Drawing.Color.Silver;
             this.grpEditsMetafile.Controls.Add(this.label12);
-            this.grpEditsMetafile.Controls.Add(this.cmbMetafiles);
+            this.grpEditsMetafile.Controls.Add(this.cmbRecordLayouts);
             this.grpEditsMetafile.Controls.Add(this.btnSelectMetafile);
             this.grpEditsMetafile.Controls.Add(this.txtMetafile);
             this.grpEditsMetafile.Controls.Add(this.label11);
@@ -155,14 +155,14 @@ namespace Northcon
             this.label12.TabIndex = 25;
             this.label12.Text = "Record Layout";
             // 
-            // cmbMetafiles
+            // cmbRecordLayouts
             // 
-            this.cmbMetafiles.FormattingEnabled = true;
-            this.cmbMetafiles.Location = new System.Drawing.Point(149, 73);
-            this.cmbMetafiles.Margin = new System.Windows.Forms.Padding(2);
-            this.cmbMetafiles.Name = "cmbMetafiles";
-            this.cmbMetafiles.Size = new System.Drawing.Size(332, 23);
-            this.cmbMetafiles.TabIndex = 24;
+            this.cmbRecordLayouts.FormattingEnabled = true;
+            this.cmbRecordLayouts.Location = new System.Drawing.Point(149, 73);
+            this.cmbRecordLayouts.Margin = new System.Windows.Forms.Padding(2);
+            this.cmbRecordLayouts.Name = "cmbRecordLayouts";
+            this.cmbRecordLayouts.Size = new System.Drawing.Size(332, 23);
+            this.cmbRecordLayouts.TabIndex = 24;
             // 
             // btnSelectMetafile
             // 
@@ -486,7 +486,7 @@ namespace Northcon
         private System.Windows.Forms.Button btnUpdateMetafile;
         private System.Windows.Forms.GroupBox grpEditsMetafile;
         private System.Windows.Forms.Label label12;
-        private System.Windows.Forms.ComboBox cmbMetafiles;
+        private System.Windows.Forms.ComboBox cmbRecordLayouts;
         private System.Windows.Forms.Button btnSelectMetafile;
         private System.Windows.Forms.TextBox txtMetafile;
         private System.Windows.Forms.Label label11;

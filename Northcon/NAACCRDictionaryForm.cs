@@ -105,43 +105,38 @@ namespace Northcon
                 Screen.PrimaryScreen.WorkingArea.Width - 20,
                 Screen.PrimaryScreen.WorkingArea.Height - 50);
 
-            BindingList<KeyValuePair<string, string>> prs= new BindingList<KeyValuePair<string, string>>();
-            prs.Add(new KeyValuePair<string, string>("Patient", "Patient"));
-            prs.Add(new KeyValuePair<string, string>("Tumor", "Tumor"));
+            BindingList<KeyValuePair<string, string>> parentElements= new BindingList<KeyValuePair<string, string>>();
+            parentElements.Add(new KeyValuePair<string, string>("Patient", "Patient"));
+            parentElements.Add(new KeyValuePair<string, string>("Tumor", "Tumor"));
             // The binding list replaces the designer items, so only Patient and Tumor can be
             // chosen.
             this.cmbParentElement.Items.Clear();
             this.cmbParentElement.DisplayMember = "Key";
             this.cmbParentElement.ValueMember = "Value";
-            this.cmbParentElement.DataSource = prs;
+            this.cmbParentElement.DataSource = parentElements;
 
-            BindingList<KeyValuePair<string, string>> prs1 = new BindingList<KeyValuePair<string, string>>();
-            prs1.Add(new KeyValuePair<string, string>("leftZero", "leftZero"));
-            prs1.Add(new KeyValuePair<string, string>("rightZero", "rightZero"));
-            prs1.Add(new KeyValuePair<string, string>("leftBlank", "leftBlank"));
-            prs1.Add(new KeyValuePair<string, string>("rightBlank", "rightBlank"));
+            BindingList<KeyValuePair<string, string>> paddings = new BindingList<KeyValuePair<string, string>>();
+            paddings.Add(new KeyValuePair<string, string>("leftZero", "leftZero"));
+            paddings.Add(new KeyValuePair<string, string>("rightZero", "rightZero"));
+            paddings.Add(new KeyValuePair<string, string>("leftBlank", "leftBlank"));
+            paddings.Add(new KeyValuePair<string, string>("rightBlank", "rightBlank"));
             this.cmbPadding.Items.Clear();
             this.cmbPadding.DisplayMember = "Key";
             this.cmbPadding.ValueMember = "Value";
-            this.cmbPadding.DataSource = prs1;
+            this.cmbPadding.DataSource = paddings;
             // Index 3 is rightBlank, the default padding for a new item.
             this.cmbPadding.SelectedIndex = 3;
 
-            BindingList<KeyValuePair<string, string>> prs2 = new BindingList<KeyValuePair<string, string>>();
-            prs2.Add(new KeyValuePair<string, string>("none", "none"));
-            prs2.Add(new KeyValuePair<string, string>("all", "all"));
-           
-            BindingList<KeyValuePair<string, string>> prs3 = new BindingList<KeyValuePair<string, string>>();
-            bool namerCreated = false;
-            bool EdErrorCreated = false;
+            bool userDictionary18Created = false;
+            bool userDictionary21Created = false;
             // Both user dictionaries sit under "Data Dictionary" next to the executable. A missing
             // file is created as an empty dictionary with the URI, version and specification
             // values given below.
             string userDictionary = m_dictdir + @"\" + Global.UserDefinedDictionaryName_18;
-            string namerDictionary = userDictionary;
+            string userDictionary18 = userDictionary;
             if (!File.Exists(userDictionary)) //Create it if it does not exist
             {
-                namerCreated = true;
+                userDictionary18Created = true;
                 {
                     
                     {
@@ -162,7 +157,7 @@ namespace Northcon
             userDictionary = m_dictdir + @"\" + Global.UserDefinedDictionaryName_21;
             if (!File.Exists(userDictionary)) //Create it if it does not exist
             {
-                EdErrorCreated = true;
+                userDictionary21Created = true;
                 { 
                     {
                         string dictionaryUri = "http://naaccr.org/naaccrxml/user-defined-naaccr-dictionary-210.xml";
@@ -179,23 +174,23 @@ namespace Northcon
                 }
             }
             // Exactly one dictionary was created just now, so the other already existed and their
-            // contents can differ. The form warns and returns before EnactGrid, so the grid stays
-            // empty and Add stays disabled.
-            if (namerCreated && !EdErrorCreated || (!namerCreated &&  EdErrorCreated))
+            // contents can differ. The form warns and returns before LoadLocalDictionary, so the grid
+            // stays empty and Add stays disabled.
+            if (userDictionary18Created && !userDictionary21Created || (!userDictionary18Created &&  userDictionary21Created))
             {
                 MessageBox.Show("There maybe mismatches between UserDefined V18 xml and UserDefined 210 xml. Please make sure they have the same content");
                 return;
             }
-            else if(namerCreated && EdErrorCreated)
+            else if(userDictionary18Created && userDictionary21Created)
             {
                 MessageBox.Show("User Defined Dictionaries for V18 and V21 have been created.");
             }
 
           
            
-            // The grid always starts from the version 18 user dictionary. namerDictionary still
+            // The grid always starts from the version 18 user dictionary. userDictionary18 still
             // holds the 18 path, because userDictionary was reassigned to the 21 file above.
-            EnactGrid(namerDictionary, "180");
+            LoadLocalDictionary(userDictionary18, "180");
             
         }
 
@@ -942,7 +937,7 @@ namespace Northcon
 
                 EditsEngine engine = new EditsEngine();
                 engine.Initialize(txtMetafile.Text);
-                this.cmbMetafiles.Items.Clear();
+                this.cmbRecordLayouts.Items.Clear();
                 this.cmbAgency.Items.Clear();
                 engine.GetRecordLayouts();
                 
@@ -950,7 +945,7 @@ namespace Northcon
                 // same metafile through a separate SQLite connection.
                 foreach (DataRow dr in engine.GetCursorData("select layouttag, layoutname from ee_layouts;").Rows)
                 {
-                    cmbMetafiles.Items.Add(dr["LayoutName"].ToString() + " (" + dr["LayoutTag"].ToString()+")");
+                    cmbRecordLayouts.Items.Add(dr["LayoutName"].ToString() + " (" + dr["LayoutTag"].ToString()+")");
                 }
 
                 // Get agencies
@@ -1353,7 +1348,7 @@ namespace Northcon
         /// Refuses to reload over unsaved edits. It reads naaccrVersion from the local file, then
         /// loads the base dictionary named for sVersion.
         /// </summary>
-        private void EnactGrid(string sLocalDictionary, string sVersion)
+        private void LoadLocalDictionary(string sLocalDictionary, string sVersion)
         {
             if (m_isDirty)
             {

@@ -236,7 +236,7 @@ namespace Northcon.Tests
                 },
                 f =>
                 {
-                    layouts = Dialogs.Find<ComboBox>(f, "cmbMetafiles").Items.Cast<object>().Select(i => i.ToString()).ToArray();
+                    layouts = Dialogs.Find<ComboBox>(f, "cmbRecordLayouts").Items.Cast<object>().Select(i => i.ToString()).ToArray();
                     agencies = Dialogs.Find<ComboBox>(f, "cmbAgency").Items.Cast<object>().Select(i => i.ToString()).ToArray();
                     Assert.Equal(metafile, Dialogs.Find<TextBox>(f, "txtMetafile").Text);
                 });
