@@ -77,7 +77,6 @@ namespace Northcon
                 m_sql_con.Open();
             }
            
-            SQLiteCommand cmd = m_sql_con.CreateCommand();
             SQLiteDataAdapter MyAdapter = new SQLiteDataAdapter(Sql, m_sql_con);
            
 

@@ -81,7 +81,7 @@ namespace RegistryPlus.Edits
         }
 
         //Some flags
-        private int IncludeEditsWithZeroCountsInSummmary = 0;
+        private int IncludeEditsWithZeroCountsInSummary = 0;
 
 
 
@@ -113,7 +113,7 @@ namespace RegistryPlus.Edits
         /// <summary>
         /// Initializes the engine, loading a metafile, and finding a Metafile Index
         /// </summary>
-        /// <param name="FileName">Metafile Name, usually XXXXX.LEDITS</param>
+        /// <param name="FileName">Metafile Name, usually XXXXX.smf</param>
         public int Initialize(string FileName, ref int Version, StringBuilder ErrBuffer)
         {
             //Initialize the engine
@@ -140,11 +140,11 @@ namespace RegistryPlus.Edits
             int ret = -1;
             int version = 0;
             // The buffer holds 1000 spaces, but the engine is told it is 500 long.
-            StringBuilder errBuffer1 = new StringBuilder(new string(' ', 1000));
+            StringBuilder errBuffer = new StringBuilder(new string(' ', 1000));
 
 
             // The version the engine returns is discarded in this overload.
-            ret = APIWrapper.Edit_Initialize(ref this.MetafileIndex, FileName, errBuffer1, 500, ref version);
+            ret = APIWrapper.Edit_Initialize(ref this.MetafileIndex, FileName, errBuffer, 500, ref version);
                         
             if (ret != 0)
             {
@@ -157,7 +157,7 @@ namespace RegistryPlus.Edits
         /// <summary>
         /// This is a utility function that adds a Registry Plus Layout to a metafile
         /// </summary>
-        /// <param name="FileName">The metafile, XXXX.LEDITS</param>
+        /// <param name="FileName">The metafile, XXXX.smf</param>
         /// <param name="Layout">The layout, such as "Layout20"</param>
         public void AddLayout(string FileName, string Layout, XMLExchangePlus.NAACCRDictionary dictionary)
         {
@@ -260,7 +260,7 @@ namespace RegistryPlus.Edits
 
                         cmd.ExecuteNonQuery();
 
-                        //Incremennt the pkey 
+                        //Increment the pkey 
                         ipkey++;
                     }
                 }
@@ -334,10 +334,7 @@ namespace RegistryPlus.Edits
             //What to do if the connection was closed.
             if (sql_con.State != ConnectionState.Open) sql_con.Open();
 
-            SQLiteCommand cmd = sql_con.CreateCommand();
-            string CommandText = Sql;
-
-            SQLiteDataAdapter DB = new SQLiteDataAdapter(CommandText, sql_con);
+            SQLiteDataAdapter DB = new SQLiteDataAdapter(Sql, sql_con);
             DataSet DS = new DataSet();
             DS.Reset();
             DB.Fill(DS);
@@ -1099,7 +1096,7 @@ string check_limit_to_list, string check_between)
             {
                 // This is stored before the native call because RunEditsSummaryHandler reads it
                 // for each edit reported.
-                IncludeEditsWithZeroCountsInSummmary = include_zero_counts;
+                IncludeEditsWithZeroCountsInSummary = include_zero_counts;
 
                 APIWrapper.CallbackRunEditsSummary d = new APIWrapper.CallbackRunEditsSummary(RunEditsSummaryHandler);
                 GCHandle gch = GCHandle.Alloc(d);
@@ -1153,7 +1150,7 @@ string check_limit_to_list, string check_between)
 
             // With zero counts excluded, an edit is kept only if it has errors or warnings. Skips
             // alone do not count, so an edit with only skips is dropped.
-            if (IncludeEditsWithZeroCountsInSummmary == 0)
+            if (IncludeEditsWithZeroCountsInSummary == 0)
             {
                 if ((total_errors > 0
                             || total_messages > 0

@@ -329,7 +329,6 @@ namespace nconv21
                 }
                 catch (Exception)
                 {
-                    int iDel = item.ItemNumber;
                 }
             }
             //
