@@ -250,8 +250,8 @@ namespace nconv21
 
                 // WriteEmptyElement is false, so items whose value is empty are left out of the
                 // XML.
-                FlatToXmlConverter enf = new FlatToXmlConverter(m_dictionary21, m_recordType, "210");
-                enf.WriteEmptyElement = false;
+                FlatToXmlConverter xmlConverter = new FlatToXmlConverter(m_dictionary21, m_recordType, "210");
+                xmlConverter.WriteEmptyElement = false;
                 m_lstManReview.Clear();
                 int iRecordCount = 0;
 
@@ -274,27 +274,27 @@ namespace nconv21
                         // and from VerifyDataFile.
                         if (iRecordCount == 1)
                         {
-                            enf.RegistryId = sRegID;
-                            enf.RegistryType = m_registryType;
-                            enf.RecordType = m_recordType;
-                            enf.NAACCRVersion = "210";
-                            enf.StartDocument(sDataFile);
+                            xmlConverter.RegistryId = sRegID;
+                            xmlConverter.RegistryType = m_registryType;
+                            xmlConverter.RecordType = m_recordType;
+                            xmlConverter.NAACCRVersion = "210";
+                            xmlConverter.StartDocument(sDataFile);
                         }
                         Dictionary<int, NAACCRItem> itemBuffer;
                         itemBuffer = PopulateOutputBuffer(sFlatData);
                         // Each input line produces one patient and one tumor from the same buffer.
-                        enf.WritePatient(itemBuffer);
-                        enf.WriteTumor(itemBuffer);
+                        xmlConverter.WritePatient(itemBuffer);
+                        xmlConverter.WriteTumor(itemBuffer);
                     }
                     catch (Exception ex)
                     {
                         reader.Close();
-                        enf.CloseDocument();
+                        xmlConverter.CloseDocument();
                         MessageBox.Show(ex.Message + " in " + ex.StackTrace);
                         return "";
                     }
                 }
-                enf.CloseDocument();
+                xmlConverter.CloseDocument();
                 reader.Close();
                 reader.Dispose();
 
@@ -399,7 +399,7 @@ namespace nconv21
             mr.sTitle = "";
             mr.sDescription = "";
             bool bChanged = false;
-            string s_V18 = "";
+            string sSchemaDiscriminator2_V21 = "";
             string s1_V21 = "";
             string s2_V21 = "";
 
@@ -417,7 +417,7 @@ namespace nconv21
             // Item 2232; Process before any other changes due to changes to <=2017 AJCC_ID
             m_naaccrDataBuffer21[2232].DataValue = m_naaccrDataBuffer18[2390].DataValue;
             m_naaccrDataBuffer21[2390].DataValue = "";
-            string t1 = "";
+            string sAJCC_ID_V21 = "";
             // The recoding rules apply only to cases diagnosed in 2018 or later. Several rules
             // narrow this further to 2018-2020.
             if (iDxYear >= 2018)
@@ -426,12 +426,12 @@ namespace nconv21
                 //
                 // Item 3927; Process before EOD changes that affect recStageCond
                 //
-                s_V18 = m_naaccrDataBuffer18[3927].DataValue;
+                sSchemaDiscriminator2_V21 = m_naaccrDataBuffer18[3927].DataValue;
                 bChanged = Schema_Discriminator_2_Soft_Tissue_Abdomen_Thoracic_A(m_naaccrDataBuffer18[3800].DataValue, m_naaccrDataBuffer18[400].DataValue,
-                    m_naaccrDataBuffer18[390].DataValue, m_naaccrDataBuffer18[3927].DataValue, ref s_V18);
+                    m_naaccrDataBuffer18[390].DataValue, m_naaccrDataBuffer18[3927].DataValue, ref sSchemaDiscriminator2_V21);
                 // Only changed values are written. Otherwise item 3927 keeps the value copied
                 // across from version 18.
-                if (bChanged) m_naaccrDataBuffer21[3927].DataValue = s_V18;
+                if (bChanged) m_naaccrDataBuffer21[3927].DataValue = sSchemaDiscriminator2_V21;
 
                 //
                 // *** CHANGING Primary_Site V18(400) in EOD V21 (772)
@@ -463,28 +463,28 @@ namespace nconv21
                 //
                 // EOD Primary Tumor - Corpus Carcinoma and Carcinosarcoma
                 //
-                string t2 = "";
+                string sTNM_Edition_V21 = "";
                 // The corpus AJCC ID rule runs only when EOD Primary Tumor is present.
                 if (m_naaccrDataBuffer18[772].DataValue.Trim() != "")
                 {
-                    t1 = m_naaccrDataBuffer18[995].DataValue;
+                    sAJCC_ID_V21 = m_naaccrDataBuffer18[995].DataValue;
                     bChanged = EOD_Primary_Tumor_Corpus_Carcinoma_Carcinosarcoma_A(m_naaccrDataBuffer18[3800].DataValue,
-                        m_naaccrDataBuffer18[522].DataValue, m_naaccrDataBuffer18[523].DataValue, ref t1, mr);
-                    if (bChanged) m_naaccrDataBuffer21[995].DataValue = t1;
+                        m_naaccrDataBuffer18[522].DataValue, m_naaccrDataBuffer18[523].DataValue, ref sAJCC_ID_V21, mr);
+                    if (bChanged) m_naaccrDataBuffer21[995].DataValue = sAJCC_ID_V21;
                 }
-                string s2_V18 = m_naaccrDataBuffer18[400].DataValue;
-                string s3_V18 = m_naaccrDataBuffer18[522].DataValue;
-                string s4_V18 = m_naaccrDataBuffer18[523].DataValue;
-                string s5_V18 = m_naaccrDataBuffer18[1060].DataValue;
-                t2 = "";
+                string sPrimarySite_V18 = m_naaccrDataBuffer18[400].DataValue;
+                string sHistology_V18 = m_naaccrDataBuffer18[522].DataValue;
+                string sBehavior_V18 = m_naaccrDataBuffer18[523].DataValue;
+                string sTNM_Edition_V18 = m_naaccrDataBuffer18[1060].DataValue;
+                sTNM_Edition_V21 = "";
                 // The return value is 0 for no change, 1 when the AJCC ID is set, and 2 when the
                 // AJCC ID is set and a TNM edition was present. With 2, the TNM items are reset
-                // and the edition becomes "08". t1 can carry a value left by the rule above when
-                // this one does not set it.
-                int iResult = EOD_Primary_Tumor_Corpus_Carcinoma_Carcinosarcoma_B(iDxYear, s2_V18, s3_V18, s4_V18, s5_V18, ref t1, ref t2, mr);
+                // and the edition becomes "08". sAJCC_ID_V21 can carry a value left by the rule
+                // above when this one does not set it.
+                int iResult = EOD_Primary_Tumor_Corpus_Carcinoma_Carcinosarcoma_B(iDxYear, sPrimarySite_V18, sHistology_V18, sBehavior_V18, sTNM_Edition_V18, ref sAJCC_ID_V21, ref sTNM_Edition_V21, mr);
                 if (iResult == 1)
                 {
-                    m_naaccrDataBuffer21[995].DataValue = t1;
+                    m_naaccrDataBuffer21[995].DataValue = sAJCC_ID_V21;
                 }
                 if (iResult == 2)
                 {
@@ -508,45 +508,45 @@ namespace nconv21
                     m_naaccrDataBuffer21[1034].DataValue = " ";
                     m_naaccrDataBuffer21[1035].DataValue = " ";
                     m_naaccrDataBuffer21[1036].DataValue = " ";
-                    m_naaccrDataBuffer21[1060].DataValue = t2;
-                    m_naaccrDataBuffer21[995].DataValue = t1;
+                    m_naaccrDataBuffer21[1060].DataValue = sTNM_Edition_V21;
+                    m_naaccrDataBuffer21[995].DataValue = sAJCC_ID_V21;
                 }
                 //
                 // EOD Primary Tumor - OVARY and FALLOPIAN TUBE
                 //
                 if (m_naaccrDataBuffer18[772].DataValue.Trim() != "")
                 {
-                    t1 = m_naaccrDataBuffer18[995].DataValue;
+                    sAJCC_ID_V21 = m_naaccrDataBuffer18[995].DataValue;
                     s1_V21 = m_naaccrDataBuffer18[772].DataValue;
                     bChanged = EOD_Primary_Tumor_Ovary(m_naaccrDataBuffer18[3800].DataValue, m_naaccrDataBuffer18[522].DataValue,
-                        m_naaccrDataBuffer18[523].DataValue, ref t1, ref s1_V21);
+                        m_naaccrDataBuffer18[523].DataValue, ref sAJCC_ID_V21, ref s1_V21);
                     if (bChanged)
                     {
-                        m_naaccrDataBuffer21[995].DataValue = t1;
+                        m_naaccrDataBuffer21[995].DataValue = sAJCC_ID_V21;
                         m_naaccrDataBuffer21[772].DataValue = s1_V21;
                     }
                 }
                 if (m_naaccrDataBuffer18[772].DataValue.Trim() != "")
                 {
-                    t1 = m_naaccrDataBuffer18[995].DataValue;
+                    sAJCC_ID_V21 = m_naaccrDataBuffer18[995].DataValue;
                     bChanged = EOD_Primary_Tumor_Fallopian_Tubes(m_naaccrDataBuffer18[3800].DataValue, m_naaccrDataBuffer18[522].DataValue,
-                        m_naaccrDataBuffer18[523].DataValue, m_naaccrDataBuffer18[772].DataValue, ref t1, mr);
-                    if (bChanged) m_naaccrDataBuffer21[995].DataValue = t1;
+                        m_naaccrDataBuffer18[523].DataValue, m_naaccrDataBuffer18[772].DataValue, ref sAJCC_ID_V21, mr);
+                    if (bChanged) m_naaccrDataBuffer21[995].DataValue = sAJCC_ID_V21;
                 }
                 //
                 // EOD Primary Tumour and Ovary/Fallopian Tube 
                 //
-                s2_V18 = m_naaccrDataBuffer18[400].DataValue;
-                s3_V18 = m_naaccrDataBuffer18[522].DataValue;
-                s4_V18 = m_naaccrDataBuffer18[523].DataValue;
-                s5_V18 = m_naaccrDataBuffer18[1060].DataValue;
-                t2 = "";
+                sPrimarySite_V18 = m_naaccrDataBuffer18[400].DataValue;
+                sHistology_V18 = m_naaccrDataBuffer18[522].DataValue;
+                sBehavior_V18 = m_naaccrDataBuffer18[523].DataValue;
+                sTNM_Edition_V18 = m_naaccrDataBuffer18[1060].DataValue;
+                sTNM_Edition_V21 = "";
                 // Uses the same return codes as the corpus rule: 1 sets the AJCC ID only, and 2
                 // also resets TNM.
-                int iResult2 = TNM_Edition_AJCC_Staging_Ovary_Fallopian_Tube(iDxYear, s2_V18, s3_V18, s4_V18, s5_V18, ref t1, ref t2, mr);
+                int iResult2 = TNM_Edition_AJCC_Staging_Ovary_Fallopian_Tube(iDxYear, sPrimarySite_V18, sHistology_V18, sBehavior_V18, sTNM_Edition_V18, ref sAJCC_ID_V21, ref sTNM_Edition_V21, mr);
                 if (iResult2 == 1)
                 {
-                    m_naaccrDataBuffer21[995].DataValue = t1;
+                    m_naaccrDataBuffer21[995].DataValue = sAJCC_ID_V21;
                 }
                 if (iResult2 == 2)
                 {
@@ -568,8 +568,8 @@ namespace nconv21
                     m_naaccrDataBuffer21[1034].DataValue = " ";
                     m_naaccrDataBuffer21[1035].DataValue = " ";
                     m_naaccrDataBuffer21[1036].DataValue = " ";
-                    m_naaccrDataBuffer21[1060].DataValue = t2;
-                    m_naaccrDataBuffer21[995].DataValue = t1;
+                    m_naaccrDataBuffer21[1060].DataValue = sTNM_Edition_V21;
+                    m_naaccrDataBuffer21[995].DataValue = sAJCC_ID_V21;
                 }
                 //
                 // EOD Primary Tumor - PLASMA CELL DISORDERS
@@ -677,20 +677,20 @@ namespace nconv21
                 //
                 // EOD Primary Tumor and Paget Disease of Breast - Behavior in Situ
                 //
-                s2_V18 = m_naaccrDataBuffer18[400].DataValue;
-                s3_V18 = m_naaccrDataBuffer18[522].DataValue;
-                s4_V18 = m_naaccrDataBuffer18[523].DataValue;
-                s5_V18 = m_naaccrDataBuffer18[1060].DataValue;
+                sPrimarySite_V18 = m_naaccrDataBuffer18[400].DataValue;
+                sHistology_V18 = m_naaccrDataBuffer18[522].DataValue;
+                sBehavior_V18 = m_naaccrDataBuffer18[523].DataValue;
+                sTNM_Edition_V18 = m_naaccrDataBuffer18[1060].DataValue;
                 // Item 995 is passed as the version 18 AJCC ID. The rule checks it for "XX".
-                string sEODPrimaryTumor_V18 = m_naaccrDataBuffer18[995].DataValue;
-                t2 = "";
-                t1 = "";
+                string sAJCC_ID_V18 = m_naaccrDataBuffer18[995].DataValue;
+                sTNM_Edition_V21 = "";
+                sAJCC_ID_V21 = "";
                 // The returned string is "", "AJCC", "TNM" when only the edition was present, or
                 // "AJCC,TNM".
-                string sMessage = TNM_Edition_AJCC_Staging_Paget_Disease_Breast_Behavior_In_Situ(iDxYear,s2_V18, s3_V18, s4_V18, sEODPrimaryTumor_V18, s5_V18, ref t1, ref t2, mr);
+                string sMessage = TNM_Edition_AJCC_Staging_Paget_Disease_Breast_Behavior_In_Situ(iDxYear,sPrimarySite_V18, sHistology_V18, sBehavior_V18, sAJCC_ID_V18, sTNM_Edition_V18, ref sAJCC_ID_V21, ref sTNM_Edition_V21, mr);
                 if (sMessage == "AJCC")
                 {
-                    m_naaccrDataBuffer21[995].DataValue = t1;
+                    m_naaccrDataBuffer21[995].DataValue = sAJCC_ID_V21;
                 }
                 if (sMessage.IndexOf("TNM") > -1)
                 {
@@ -712,10 +712,10 @@ namespace nconv21
                     m_naaccrDataBuffer21[1034].DataValue = " ";
                     m_naaccrDataBuffer21[1035].DataValue = " ";
                     m_naaccrDataBuffer21[1036].DataValue = " ";
-                    m_naaccrDataBuffer21[1060].DataValue = t2;
-                    // The AJCC ID is written only when the rule set it. For the "TNM" case, t1 is
-                    // the empty string set above.
-                    if (sMessage == "AJCC,TNM") m_naaccrDataBuffer21[995].DataValue = t1;
+                    m_naaccrDataBuffer21[1060].DataValue = sTNM_Edition_V21;
+                    // The AJCC ID is written only when the rule set it. For the "TNM" case,
+                    // sAJCC_ID_V21 is the empty string set above.
+                    if (sMessage == "AJCC,TNM") m_naaccrDataBuffer21[995].DataValue = sAJCC_ID_V21;
                 }
                 //
                 // Versions
