@@ -80,7 +80,7 @@ namespace Northcon {
         // columns must not overlap. For example, weight starts at 1658 with length 3, covering
         // 1658 to 1660, and the cigarette item starts at 1661. The closing NaaccrDictionary tag
         // sits here, so the header built below must not close it again.
-        string snw20_18_21 = @"
+        string sItemDefsWithStartColumn = @"
                     <ItemDefs>
                        <ItemDef
                          naaccrNum=""9960""
@@ -194,7 +194,7 @@ namespace Northcon {
 
         // Same items without startColumn, used for every version other than 180. Keep the two
         // lists in step when adding or changing an item.
-        string snw22 = @"
+        string sItemDefsWithoutStartColumn = @"
                     <ItemDefs>
                        <ItemDef
                          naaccrNum=""9960""
@@ -298,9 +298,9 @@ namespace Northcon {
         // Only the exact string "180" selects the fixed-column layout; any other value, including
         // null or "210", gets the layout without columns.
         if (sVersion == "180") {
-          sItemDefs = snw20_18_21;
+          sItemDefs = sItemDefsWithStartColumn;
         } else {
-          sItemDefs = snw22;
+          sItemDefs = sItemDefsWithoutStartColumn;
         }
 
         // The header is opened here and closed inside sItemDefs, so the header and the item lists
