@@ -539,11 +539,11 @@ namespace Northcon
                 string naaccrId = grdLayout.Rows[rowIndex].Cells["naaccrId"].Value.ToString();
                 if (naaccrIdList == "")
                 {
-                    naaccrIdList = naaccrId.ToString();
+                    naaccrIdList = naaccrId;
                 }
                 else
                 {
-                    naaccrIdList = naaccrIdList + "," + naaccrId.ToString();
+                    naaccrIdList = naaccrIdList + "," + naaccrId;
                 }
             }
             return naaccrIdList;

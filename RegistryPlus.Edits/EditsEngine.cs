@@ -128,7 +128,7 @@ namespace RegistryPlus.Edits
             if (ret != 0)
             {
                 string sErrors = Common.GetEngineErrors(MetafileIndex);
-                throw new Exception(sErrors.ToString());
+                throw new Exception(sErrors);
             }
 
             return ret;
@@ -149,7 +149,7 @@ namespace RegistryPlus.Edits
             if (ret != 0)
             {
                 string sErrors = Common.GetEngineErrors(MetafileIndex);
-                throw new Exception(sErrors.ToString());
+                throw new Exception(sErrors);
             }
 
         }
