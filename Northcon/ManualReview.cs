@@ -116,7 +116,7 @@ namespace Northcon
                     lblDescription.Top = iLocation;
                     lblDescription.Left = 10;
                     lblDescription.Width = PnlMain.Width - iLoutRightAndLeft;
-                    lblDescription.Height = 40;
+                    lblDescription.Height = iHeight;
                     lblDescription.AutoSize = false;
                     lblDescription.BorderStyle = BorderStyle.FixedSingle;
                     lblDescription.BackColor = ColorWhite;
